@@ -21,8 +21,8 @@ namespace SeldeTro
             AssemblyValidator.IsCallerAuthorized();
         }
 
-        private static AcpAppInfoHelper appInfoHelper = new AcpAppInfoHelper();
-        public static AcpAppInfoHelper AppInfoHelper
+        private static TornevanAppInfoHelper appInfoHelper = new TornevanAppInfoHelper();
+        public static TornevanAppInfoHelper AppInfoHelper
         {
             get { return appInfoHelper; }
             private set { appInfoHelper = value; }

@@ -19,9 +19,9 @@ namespace SeldeTro
   /// </summary>
   public class Document
   {
-    Dictionary<int, ITornevanRecordset>  recsetFeatures;
+    Dictionary<int, IAcpRecordset>  recsetFeatures;
     // Ordered recsets
-    SortedDictionary<int, ITornevanRecordset> orderedRecsetList;
+    SortedDictionary<int, IAcpRecordset> orderedRecsetList;
 
     string modificationLogPath;
     bool appendModificationLog;
@@ -38,8 +38,8 @@ namespace SeldeTro
     /// </summary>
     public  Document()
     {
-      recsetFeatures = new Dictionary<int, ITornevanRecordset>();
-      orderedRecsetList = new SortedDictionary<int, ITornevanRecordset>();
+      recsetFeatures = new Dictionary<int, IAcpRecordset>();
+      orderedRecsetList = new SortedDictionary<int, IAcpRecordset>();
       FeatureManager.ActiveDocument = this;
       AppInfoManager.InvalidFieldsReport = new FieldsReportManager();
     }
@@ -49,8 +49,8 @@ namespace SeldeTro
     /// </summary>
     public  Document(Boolean background, DocumentType type)
     {
-      recsetFeatures = new Dictionary<int, ITornevanRecordset>();
-      orderedRecsetList = new SortedDictionary<int, ITornevanRecordset>();
+      recsetFeatures = new Dictionary<int, IAcpRecordset>();
+      orderedRecsetList = new SortedDictionary<int, IAcpRecordset>();
       Background = background;
       DocType = type;
     }
@@ -152,19 +152,19 @@ namespace SeldeTro
     /// doesnt has reference to that column.
     /// </summary>
     /// <param name="recset"></param>
-    private void ResetCustomViewVisibility(ITornevanRecordset recset)
+    private void ResetCustomViewVisibility(IAcpRecordset recset)
     {
       if (recset.Count == 0)
         return;
-      ITornevanFeatureNode node = recset[0];
+      IAcpFeatureNode node = recset[0];
       // fieldsSections
-      foreach (ITornevanFeatureSection section in node.FeatureSectionsCollection)
+      foreach (IAcpFeatureSection section in node.FeatureSectionsCollection)
       {
         if (section.HasEmbeddedRecset)
         {
           ResetCustomViewVisibility(section.EmbeddedRecset);
         }
-        foreach (ITornevanField field in section.FieldsCollection)
+        foreach (IAcpField field in section.FieldsCollection)
         {
           field.CustomViewVisibility = false;
         }
@@ -181,7 +181,7 @@ namespace SeldeTro
         // The last child of the root is "Root"; "Version" comes before it.
         XmlNode root = first.LastChild;
         // Reset Custom View visibility before import
-        foreach (ITornevanRecordset recset in FeatureManager.Features)
+        foreach (IAcpRecordset recset in FeatureManager.Features)
           ResetCustomViewVisibility(recset);
         
       // A bad Id stops the import and returns false, but record sets already read keep their
@@ -213,7 +213,7 @@ namespace SeldeTro
           }
           
           // Ids with no record set in this document are skipped quietly.
-          ITornevanRecordset recset = GetFeature(id);
+          IAcpRecordset recset = GetFeature(id);
           if (recset != null)
           {
             recset.ReadFromXml(node, null/*previous recpnt*/, fileType, importCopyOper, null /*editstatus*/);
@@ -230,7 +230,7 @@ namespace SeldeTro
     private void CreateXml(XmlElement root, XmlFileType fileType)
     {
       // Ordered by DTO
-      foreach (ITornevanRecordset section in orderedRecsetList.Values)
+      foreach (IAcpRecordset section in orderedRecsetList.Values)
       {
         // Hidden-static record sets and those with nothing visible are left out of the export.
         if (!section.HiddenStatic && section.HasVisibleObjects)
@@ -252,7 +252,7 @@ namespace SeldeTro
         modificationLog.Clear();
       }
 
-      foreach (ITornevanRecordset section in recsetFeatures.Values)
+      foreach (IAcpRecordset section in recsetFeatures.Values)
       {
         if (section != null)
         {
@@ -268,39 +268,39 @@ namespace SeldeTro
     public 
       void ClearHasDiffs()
     {
-      foreach (ITornevanRecordset section in Features)
+      foreach (IAcpRecordset section in Features)
       {
         section._HasDiffs = false;
         section.ClearHasDiffs();
       }
     }
 
-    public     ITornevanRecordset      GetFeature(Int32 id)
+    public     IAcpRecordset      GetFeature(Int32 id)
     {
       if (recsetFeatures.ContainsKey(id))
         return recsetFeatures[id];
       return null;
     }
 
-    public     IEnumerable<ITornevanField>     Search(String token)
+    public     IEnumerable<IAcpField>     Search(String token)
     {
-      foreach (ITornevanRecordset recset in recsetFeatures.Values)
+      foreach (IAcpRecordset recset in recsetFeatures.Values)
       {
-        foreach (ITornevanField field in recset.Search(token))
+        foreach (IAcpField field in recset.Search(token))
           yield return field;
       }
     }
 
-    public     ITornevanField       FieldFromPath(String path)
+    public     IAcpField       FieldFromPath(String path)
     { return FieldFromPathHelper(path, true); }
 
-    public     ITornevanField       FieldFromFavoritePath(String path)
+    public     IAcpField       FieldFromFavoritePath(String path)
     { return FieldFromPathHelper(path, false); }
 
-    ITornevanField       FieldFromPathHelper(String path, bool absolute)
+    IAcpField       FieldFromPathHelper(String path, bool absolute)
     {
-      ITornevanField field = null;
-      foreach (ITornevanRecordset recset in orderedRecsetList.Values)
+      IAcpField field = null;
+      foreach (IAcpRecordset recset in orderedRecsetList.Values)
       {
         if (absolute)
           field = recset.FieldFromPath(path);
@@ -368,7 +368,7 @@ namespace SeldeTro
       modificationLog.Add(line);
     }
 
-    protected internal void AddFeature(ITornevanRecordset recset)
+    protected internal void AddFeature(IAcpRecordset recset)
     {
       recset.ContainerDoc = this;
 
@@ -376,8 +376,8 @@ namespace SeldeTro
       {
         for (int i = 0; i < recset.Count; i++)
         {
-          ITornevanFeatureNode recpnt = recset[i];
-          foreach (ITornevanFeatureSection node in recpnt.FeatureSectionsCollection)
+          IAcpFeatureNode recpnt = recset[i];
+          foreach (IAcpFeatureSection node in recpnt.FeatureSectionsCollection)
           {
             if (node.HasEmbeddedRecset)
             {
@@ -394,12 +394,12 @@ namespace SeldeTro
         orderedRecsetList.Add(recset.DataTransferOrder, recset);
     }
 
-    public      IEnumerable<ITornevanRecordset>      Features
+    public      IEnumerable<IAcpRecordset>      Features
     {
       get 
       {
         // Ordered by DTO
-        foreach (ITornevanRecordset recset in orderedRecsetList.Values)
+        foreach (IAcpRecordset recset in orderedRecsetList.Values)
         {
           yield return recset;
         }
@@ -409,9 +409,7 @@ namespace SeldeTro
     public     Boolean       ModificationLogEnabled
     {
       get { return _modificationLogEnabledBackingField; }
-      // The setter always stores false, so logging can't be turned on and WriteModificationLog
-      // only clears the list.
-      set { _modificationLogEnabledBackingField = false; }
+      set { _modificationLogEnabledBackingField = value; }
     }
 
     #region helpers
@@ -437,14 +435,14 @@ namespace SeldeTro
       // performed by the recset might have side effects and, therefore, need all
       // recsets for all document features to be loaded
 
-      foreach (ITornevanRecordset recpnt in orderedRecsetList.Values)
+      foreach (IAcpRecordset recpnt in orderedRecsetList.Values)
       {
         // Every record set is initialized before any references are repaired, because repair needs
         // them all loaded.
         recpnt.Initialize();
       }
 
-      foreach (ITornevanRecordset recpnt in orderedRecsetList.Values)
+      foreach (IAcpRecordset recpnt in orderedRecsetList.Values)
       {
         recpnt.RepairRecRefs();
         recpnt.ContainerDoc = this;

@@ -9,21 +9,21 @@ namespace SeldeTro
     { }
 
 
-    public FieldInfo(ITornevanField field) : this()
+    public FieldInfo(IAcpField field) : this()
     {
       Field = field;
       FieldType = FieldInfoType.Field;
     }
 
-    public FieldInfo(ITornevanFeatureNode node) : this()
+    public FieldInfo(IAcpFeatureNode node) : this()
     {
       Node = node;
       FieldType = FieldInfoType.Record;
     }
 
     public FieldInfoType FieldType  { get; private set; }
-    public ITornevanField  Field         { get; private set; }
-    public ITornevanFeatureNode Node { get; private set; }
+    public IAcpField  Field         { get; private set; }
+    public IAcpFeatureNode Node { get; private set; }
 
     /// <summary>
     /// For a field this gives its parent's path, not a path of the field itself; null when nothing

@@ -282,12 +282,11 @@ namespace AcpExceptionLib
                 throw new ArgumentNullException("info");
             }
 
-            // ErrorNumber is read through the property here, so the stored value already includes
-            // any offset.
+            // The stored number has no offset: ErrorNumber adds it again on the deserialized copy.
             info.AddValue("ErrorCode", ErrorCode);
             info.AddValue("ErrorDetails", ErrorDetails);
             info.AddValue("Severity", (int)Severity);
-            info.AddValue("ErrorNumber", ErrorNumber);
+            info.AddValue("ErrorNumber", m_ErrorNumber);
             base.GetObjectData(info, context);
         }
 

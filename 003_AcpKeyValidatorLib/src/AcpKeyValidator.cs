@@ -2,7 +2,7 @@ using System;
 
 namespace AcpKeyValidatorLib
 {
-    public class AcpKeyValidator
+    public class AcpKeyValidator : IAcpKeyValidator
     {
         public bool IsDepotKeyAttached()
         {

@@ -6,7 +6,7 @@ using SeldeTro;
 
 namespace CalveRia
 {
-    public class CModelTiering : ITornevanModelTiering
+    public class CModelTiering : IAcpModelTiering
     {
 
         //member variables
@@ -67,7 +67,7 @@ namespace CalveRia
         static CModelTiering()
         {
             // Runs once, before any instance or static member of the class is used.
-            TornevanUtility.AssemblyValidator.IsCallerAuthorized();
+            AcpUtility.AssemblyValidator.IsCallerAuthorized();
         }
         
         /// <summary>

@@ -45,19 +45,19 @@ namespace SeldeTro.FieldsReport
       get { return uifieldsReport.Count; }
     }
 
-    public bool ContainsField(ITornevanField field)
+    public bool ContainsField(IAcpField field)
     {
       return field == null
              ? false
              : fieldsReport.Exists(x => x.Field == field);
     }
-    public bool ContainsUIField(ITornevanField field)
+    public bool ContainsUIField(IAcpField field)
     {
       return field == null
              ? false
              : uifieldsReport.Exists(x => x.Field == field);
     }
-    public bool ContainsField(ITornevanFeatureNode node)
+    public bool ContainsField(IAcpFeatureNode node)
     {
       return node == null
              ? false
@@ -93,7 +93,7 @@ namespace SeldeTro.FieldsReport
         }
       }
     }
-    public IEnumerable<ITornevanField>   AllFields
+    public IEnumerable<IAcpField>   AllFields
     {
       get 
       {
@@ -107,7 +107,7 @@ namespace SeldeTro.FieldsReport
     /// With checkValidity, fields whose parent node is deleted are skipped; field is dereferenced
     /// before the null check, so it must not be null here.
     /// </summary>
-    public void RegisterFieldInReport(ITornevanField field, string message, bool checkValidity)
+    public void RegisterFieldInReport(IAcpField field, string message, bool checkValidity)
     {
       if (checkValidity && field.ParentNode != null && field.ParentNode.Deleted)
         return;
@@ -122,7 +122,7 @@ namespace SeldeTro.FieldsReport
     /// <summary>
     /// Records always go into both lists, whatever their visibility.
     /// </summary>
-    public void RegisterFieldInReport(ITornevanFeatureNode node, string message)
+    public void RegisterFieldInReport(IAcpFeatureNode node, string message)
     {
       if (node != null && node.Deleted)
         return;
@@ -137,7 +137,7 @@ namespace SeldeTro.FieldsReport
     /// Only the first matching entry is removed from each list; a field registered twice needs two
     /// calls.
     /// </summary>
-    public void UnregisterFieldInReport(ITornevanField field)
+    public void UnregisterFieldInReport(IAcpField field)
     {
       int index   = fieldsReport.FindIndex(x => x.Field == field);
       int uiIndex = uifieldsReport.FindIndex(y => y.Field == field);
@@ -153,7 +153,7 @@ namespace SeldeTro.FieldsReport
         FirePropertyChanged("UiCount");
       }
     }
-    public void UnregisterFieldInUIReport(ITornevanField field)
+    public void UnregisterFieldInUIReport(IAcpField field)
     {
       int uiIndex = uifieldsReport.FindIndex(y => y.Field == field);
       if (uiIndex >= 0)
@@ -163,7 +163,7 @@ namespace SeldeTro.FieldsReport
         FirePropertyChanged("UiCount");
       }
     }
-    public void UnregisterFieldInReport(ITornevanFeatureNode node)
+    public void UnregisterFieldInReport(IAcpFeatureNode node)
     {
       int index = fieldsReport.FindIndex(x => x.Node == node);
       int uiIndex = uifieldsReport.FindIndex(y => y.Node == node);

@@ -48,7 +48,7 @@ namespace SeldeTro.FindResult
       }
     }
 
-    public void RegisterResult(ITornevanField field)
+    public void RegisterResult(IAcpField field)
     {
       results.Add(new FindResultInfo(field));
       ResultChanged = true;

@@ -12,10 +12,10 @@ namespace SeldeTro.UndoRedo
   {
     static Stack<UndoableTask> undoStack = new Stack<UndoableTask>();
     static Stack<UndoableTask> redoStack = new Stack<UndoableTask>();
-    static ITornevanFeatureSection currentSection = null;
+    static IAcpFeatureSection currentSection = null;
     public static LaunchSection   LaunchSectionHandler = null;
 
-    public static void GoToSection(ITornevanFeatureSection section)
+    public static void GoToSection(IAcpFeatureSection section)
     {
       if (LaunchSectionHandler != null)
         LaunchSectionHandler(section);
@@ -27,7 +27,7 @@ namespace SeldeTro.UndoRedo
     /// </summary>
     public static bool MarkForUndo { get; private set; }
 
-    internal static TornevanUndoHelper UndoHelper { get; set; }
+    internal static AcpUndoHelper UndoHelper { get; set; }
 
     /// <summary>
     /// The task is applied with queueing off, so edits it makes do not add tasks of their own.

@@ -1,0 +1,57 @@
+using System.Diagnostics;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using SeldeTro.Exceptions;
+
+namespace AcpUtility
+{
+    /// <summary>
+    /// Lets only assemblies built with the same strong-name key as the asking assembly use it.
+    /// </summary>
+    public static class AssemblyValidator
+    {
+        /// <summary>
+        /// The asking assembly is the one whose code calls this method; the caller is the first
+        /// assembly further up the stack that is neither this one nor the asking one. Throws when
+        /// the caller's public key token differs from the asking assembly's.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static bool IsCallerAuthorized()
+        {
+            Assembly own = typeof(AssemblyValidator).Assembly;
+            StackFrame[] frames = new StackTrace(1, false).GetFrames();
+            if (frames == null)
+                return true;
+
+            Assembly asking = frames[0].GetMethod().DeclaringType.Assembly;
+            foreach (StackFrame frame in frames)
+            {
+                MethodBase method = frame.GetMethod();
+                if (method == null || method.DeclaringType == null)
+                    continue;
+                Assembly caller = method.DeclaringType.Assembly;
+                if (caller == own || caller == asking)
+                    continue;
+
+                if (!SameToken(caller.GetName().GetPublicKeyToken(), asking.GetName().GetPublicKeyToken()))
+                    throw new TornevanSecurityException();
+                break;
+            }
+            return true;
+        }
+
+        private static bool SameToken(byte[] first, byte[] second)
+        {
+            first = first ?? new byte[0];
+            second = second ?? new byte[0];
+            if (first.Length != second.Length)
+                return false;
+            for (int i = 0; i < first.Length; i++)
+            {
+                if (first[i] != second[i])
+                    return false;
+            }
+            return true;
+        }
+    }
+}
