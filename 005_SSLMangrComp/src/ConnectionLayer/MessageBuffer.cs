@@ -46,9 +46,8 @@ namespace SSLMangrComp.ConnectionLayer
 
             lock (buff)
             {
-                // Free space is maxlen - Length. This check uses maxlen + sp - ep, which is only
-                // correct while ep >= sp.
-                if (maxlen + sp - ep < length)
+                // One byte always stays free, so a full buffer never reads as empty (sp == ep).
+                if (maxlen - 1 - Length < length)
                     throw new ApplicationException("Message won't fit in buffer.");
 
                 // The copy is split in two when it wraps. For example, with maxlen 10, ep 8 and
