@@ -26,8 +26,10 @@ namespace AcpUtility
             Assembly asking = frames[0].GetMethod().DeclaringType.Assembly;
             foreach (StackFrame frame in frames)
             {
+                // Methods the runtime makes itself, such as Mono's wrapper that runs a static
+                // constructor, have no metadata row and belong to no caller.
                 MethodBase method = frame.GetMethod();
-                if (method == null || method.DeclaringType == null)
+                if (method == null || method.DeclaringType == null || (method.MetadataToken & 0xFFFFFF) == 0)
                     continue;
                 Assembly caller = method.DeclaringType.Assembly;
                 if (caller == own || caller == asking)
