@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using SeldeTro.Exceptions;
@@ -35,23 +36,10 @@ namespace AcpUtility
                 if (caller == own || caller == asking)
                     continue;
 
-                if (!SameToken(caller.GetName().GetPublicKeyToken(), asking.GetName().GetPublicKeyToken()))
+                byte[] callerToken = caller.GetName().GetPublicKeyToken() ?? new byte[0];
+                if (!callerToken.SequenceEqual(asking.GetName().GetPublicKeyToken() ?? new byte[0]))
                     throw new TornevanSecurityException();
                 break;
-            }
-            return true;
-        }
-
-        private static bool SameToken(byte[] first, byte[] second)
-        {
-            first = first ?? new byte[0];
-            second = second ?? new byte[0];
-            if (first.Length != second.Length)
-                return false;
-            for (int i = 0; i < first.Length; i++)
-            {
-                if (first[i] != second[i])
-                    return false;
             }
             return true;
         }
