@@ -42,13 +42,12 @@ namespace TornevanCryptoLib
                     aes.IV = ReadExactly(file, 16);
                     using (CryptoStream crypto = new CryptoStream(file, aes.CreateDecryptor(), CryptoStreamMode.Read))
                     {
-                        XmlReaderSettings settings = new XmlReaderSettings();
-                        settings.XmlResolver = null;
-                        settings.DtdProcessing = DtdProcessing.Prohibit;
+                        // External resolution is off, as in Document.GetXmlDocument.
+                        XmlTextReader reader = new XmlTextReader(crypto);
+                        reader.XmlResolver = null;
                         XmlDocument document = new XmlDocument();
                         document.XmlResolver = null;
-                        using (XmlReader reader = XmlReader.Create(crypto, settings))
-                            document.Load(reader);
+                        document.Load(reader);
                         return document;
                     }
                 }
