@@ -111,6 +111,19 @@ namespace Tests
         }
 
         [Fact]
+        public void ImportReadsXmlWithoutDeclarationIntoActiveDocument()
+        {
+            Document doc = Program.Build(Sample());
+            FeatureManager.ActiveDocument = doc;
+            string path = TempDir() + "import.xml";
+            File.WriteAllText(path, "<custom_view_doc><Version>1</Version><Root><Recordset Name='Zones' Id='1'><Record Name='Zone 1'>" +
+                "<Field Name='Zone Name' Section='General'>Uptown</Field></Record></Recordset></Root></custom_view_doc>");
+
+            Assert.True(doc.ImportFromXml(path, XmlFileType.ImpExp));
+            Assert.Equal("Uptown", doc.FieldFromPath(@"Zones\Zone 1\General\Zone Name").ToString());
+        }
+
+        [Fact]
         public void SearchAndPathLookupFindFields()
         {
             Document doc = Program.Build(Sample());
@@ -207,6 +220,69 @@ namespace Tests
 
             Assert.Equal(new[] { "do a", "do b", "undo b", "undo a", "do a", "do b" }, log);
             Assert.Equal("Rename zones", group.ToString());
+        }
+
+        /// <summary>
+        /// An edit whose undo and redo go through the queued path, as a field edit does.
+        /// </summary>
+        class QueuedEditTask : UndoableTask
+        {
+            public int Launched;
+
+            static void Queue()
+            {
+                if (UndoManager.MarkForUndo)
+                    UndoManager.AddTask(new QueuedEditTask());
+            }
+
+            public override void Do() { Queue(); base.Do(); }
+            public override void Undo() { Queue(); base.Undo(); }
+            public override void LaunchUI() { Launched++; }
+        }
+
+        [Fact]
+        public void UndoAndRedoMoveTheTaskBetweenStacksAndShowItOnce()
+        {
+            FeatureManager.ActiveDocument = Program.Build(Sample());
+            UndoManager.Reset();
+            QueuedEditTask task = new QueuedEditTask();
+            UndoManager.AddTask(task);
+            Assert.True(FeatureManager.ActiveDocument.IsDirty);
+
+            UndoManager.Undo();
+            Assert.False(UndoManager.CanUndo);
+            Assert.True(UndoManager.CanRedo);
+            Assert.Equal(1, task.Launched);
+            UndoManager.Redo();
+            Assert.True(UndoManager.CanUndo);
+            Assert.False(UndoManager.CanRedo);
+            Assert.Equal(2, task.Launched);
+        }
+
+        [Fact]
+        public void UndoMultipleAndRedoMultipleKeepHistoryAndTellHelper()
+        {
+            FeatureManager.ActiveDocument = Program.Build(Sample());
+            UndoManager.Reset();
+            QueuedEditTask first = new QueuedEditTask();
+            QueuedEditTask second = new QueuedEditTask();
+            UndoManager.AddTask(first);
+            UndoManager.AddTask(second);
+            AcpUndoHelper helper = new AcpUndoHelper();
+            List<string> changed = new List<string>();
+            helper.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+
+            Assert.True(UndoManager.UndoMultiple(2));
+            Assert.Equal(2, UndoManager.RedoDescriptions.Count());
+            Assert.False(UndoManager.CanUndo);
+            Assert.Equal(new[] { 1, 0 }, new[] { first.Launched, second.Launched });
+            Assert.Equal(new[] { "CanUndo", "CanRedo" }, changed);
+
+            changed.Clear();
+            Assert.True(UndoManager.RedoMultiple(2));
+            Assert.Equal(2, UndoManager.UndoDescriptions.Count());
+            Assert.False(UndoManager.CanRedo);
+            Assert.Equal(new[] { "CanUndo", "CanRedo" }, changed);
         }
 
         [Fact]

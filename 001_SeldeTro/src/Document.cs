@@ -82,10 +82,16 @@ namespace SeldeTro
       else
       {
         XmlTextWriter writer = new XmlTextWriter(path, null);
-        writer.Formatting = Formatting.Indented;
-        document.WriteContentTo(writer);
-        writer.Flush();
-        writer.Close();
+        try
+        {
+          writer.Formatting = Formatting.Indented;
+          document.WriteContentTo(writer);
+          writer.Flush();
+        }
+        finally
+        {
+          writer.Close();
+        }
       }
       return true;
     }
@@ -119,8 +125,14 @@ namespace SeldeTro
       reader.XmlResolver = null;
       XmlDocument document = new XmlDocument();
       document.XmlResolver = null;
-      document.Load(reader);
-      reader.Close();
+      try
+      {
+        document.Load(reader);
+      }
+      finally
+      {
+        reader.Close();
+      }
       return document;
     }
 
@@ -173,9 +185,8 @@ namespace SeldeTro
     private bool ImportFromXmlDoc(XmlDocument document, XmlFileType fileType, bool importCopyOper)
     {
       bool retVal = true;
-      // Child 0 is taken to be the XML declaration written by export, so the root element is at
-      // index 1.
-      XmlNode first = document.ChildNodes[1];
+      // The root element, whether or not an XML declaration comes before it.
+      XmlNode first = document.DocumentElement;
       if (first.Name.Equals("custom_view_doc"))
       {
         // The last child of the root is "Root"; "Version" comes before it.

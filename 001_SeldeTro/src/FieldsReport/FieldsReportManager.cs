@@ -168,10 +168,14 @@ namespace SeldeTro.FieldsReport
       int index = fieldsReport.FindIndex(x => x.Node == node);
       int uiIndex = uifieldsReport.FindIndex(y => y.Node == node);
       if (index >= 0)
+      {
         fieldsReport.RemoveAt(index);
+        FirePropertyChanged("Fields");
+      }
       if (uiIndex >= 0)
       {
         uifieldsReport.RemoveAt(uiIndex);
+        FirePropertyChanged("UiFields");
         FirePropertyChanged("UiCount");
       }
     }

@@ -101,7 +101,6 @@ namespace SeldeTro.UndoRedo
       try
       {
         retVal.Undo();
-        retVal.LaunchUI();
       }
       catch (ArgumentOutOfRangeException)
       {
@@ -149,11 +148,22 @@ namespace SeldeTro.UndoRedo
 
       UndoableTask lastTask = null;
 
+      MarkForUndo = false;
       for (int i = 0; i < count; i++)
       {
         lastTask = UndoImpl();
         if (lastTask == null)
           break;
+      }
+      MarkForUndo = true;
+
+      // As in Undo, UndoHelper is told only when a stack empties or stops being empty.
+      if (UndoHelper != null)
+      {
+        if (undoStack.Count == 0)
+          UndoHelper.CanUndo = false;
+        if (redoStack.Count == count)
+          UndoHelper.CanRedo = true;
       }
 
       if (lastTask != null)
@@ -171,11 +181,21 @@ namespace SeldeTro.UndoRedo
 
       UndoableTask lastTask = null;
 
+      MarkForUndo = false;
       for (int i = 0; i < count; i++)
       {
         lastTask = RedoImpl();
         if (lastTask == null)
           break;
+      }
+      MarkForUndo = true;
+
+      if (UndoHelper != null)
+      {
+        if (undoStack.Count == count)
+          UndoHelper.CanUndo = true;
+        if (redoStack.Count == 0)
+          UndoHelper.CanRedo = false;
       }
 
       if (lastTask != null)
