@@ -158,8 +158,9 @@ namespace AcpExceptionLib
                 if (Source != null)
                 {
                     // TryGetValue sets offset to 0 when Source is not in the mapping, so unmapped
-                    // sources get the raw number.
-                    m_ErrorNumberMapOffsets.TryGetValue(Source,out offset );
+                    // sources get the raw number. The lock waits out a load still filling the map.
+                    lock(m_ErrorNumberMapOffsets)
+                        m_ErrorNumberMapOffsets.TryGetValue(Source,out offset );
                 }
 
                 // For example, a stored number of 12 with a mapped offset of 5000 reads as 5012.
