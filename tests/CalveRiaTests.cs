@@ -84,6 +84,15 @@ namespace Tests
             tiering.GetFieldFromTieringFile(ZoneCount);
             Assert.Equal(CModelTiering.Initialization.NewOnly, tiering.Initialize);
             Assert.Empty(tiering.DefaultValuePerRecord);
+
+            tiering = LoadPlainText("<Models><Model name='M'><Feature><Field name='F'><DefaultValuePerRecord><!-- first -->" +
+                "<Record number='1'>Off</Record><Record number='2'><!-- embedded --><EmbeddedRecord number='1'>On</EmbeddedRecord></Record>" +
+                "</DefaultValuePerRecord><Option name='GPS'><DefaultValuePerRecord><!-- option --><Record number='3'>On</Record>" +
+                "</DefaultValuePerRecord></Option></Field></Feature></Model></Models>");
+            Assert.True(tiering.GetFieldFromTieringFile("//Field[@name='F']"));
+            Assert.Equal("Off", tiering.DefaultValuePerRecord[0]);
+            Assert.Equal("On", tiering.DefaultValuePerEmbeddedRecord["1_0"]);
+            Assert.Equal("On", tiering.OptionDefaultValuePerRecord[2]);
         }
 
         const string Options = "<Models><Model name=\"O'Neil\"><Option name='A+B' type='CombinedOptions'/><Option name='C'/>" +

@@ -357,10 +357,10 @@ namespace CalveRia
                 foreach (XmlNode node in nodeList)
                 {
                     optionName = node.Attributes["name"].Value;
-                    // The part count is prefixed so that sorting groups options by size. For
-                    // example "A+B" is stored as "2+A+B". More than MAX_NUM_OF_COMBO_OPTS matching
-                    // nodes overflow the array.
-                    sortedOptions[index++] = SplitAndCount(optionName) + "+" + optionName;
+                    // The part count is prefixed, padded to ten digits, so that sorting groups
+                    // options by size. For example "A+B" is stored as "0000000002+A+B". More than
+                    // MAX_NUM_OF_COMBO_OPTS matching nodes overflow the array.
+                    sortedOptions[index++] = SplitAndCount(optionName).ToString("D10") + "+" + optionName;
                 }
             }
             // Sort places the unused null slots first, and Reverse moves them to the end with a
@@ -594,15 +594,16 @@ namespace CalveRia
                     m_DefaultValuePerRecord_node = misc_node.SelectSingleNode("DefaultValuePerRecord");
                     if (m_DefaultValuePerRecord_node != null)
                     {
-                        foreach (XmlNode node in m_DefaultValuePerRecord_node)
+                        foreach (XmlNode node in m_DefaultValuePerRecord_node.SelectNodes("*"))
                         {
-                            // A record with EmbeddedRecord children is stored only by its embedded
-                            // entries, under a "record_embedded" key. A record without them is
-                            // stored by its number alone.
+                            // Only element children are read, so comments are skipped. A record
+                            // with EmbeddedRecord children is stored only by its embedded entries,
+                            // under a "record_embedded" key. A record without them is stored by its
+                            // number alone.
                             if (node.SelectSingleNode("EmbeddedRecord") != null)
                             {
                                 //  record and embedded record numbers counting from (0)
-                                foreach (XmlNode node1 in node)
+                                foreach (XmlNode node1 in node.SelectNodes("*"))
                                 {
                                     // Record and embedded numbers in the file start at 1 and are
                                     // shifted to start at 0. For example record 2, embedded 3
@@ -644,12 +645,12 @@ namespace CalveRia
                         m_OptionDefaultValuePerRecord_node = m_Option_node.SelectSingleNode("DefaultValuePerRecord");
                         if (m_OptionDefaultValuePerRecord_node != null)
                         {
-                            foreach (XmlNode node in m_OptionDefaultValuePerRecord_node)
+                            foreach (XmlNode node in m_OptionDefaultValuePerRecord_node.SelectNodes("*"))
                             {
                                 if (node.SelectSingleNode("EmbeddedRecord") != null)
                                 {
                                     //  record and embedded record numbers counting from (0)
-                                    foreach (XmlNode node1 in node)
+                                    foreach (XmlNode node1 in node.SelectNodes("*"))
                                     {
                                         this.dictOptionDefaultValuePerEmbeddedRecord.Add(Convert.ToString(Convert.ToInt32(node.Attributes["number"].InnerText) - 1) + "_" + Convert.ToString(Convert.ToInt32(node1.Attributes["number"].InnerText) - 1), node1.InnerText.Trim());
                                     }
