@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Net;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using PresenceServer;
@@ -32,7 +34,7 @@ namespace Tests
         static int Subscribe(string ip, int port, SubscriptionType mode, string entity, out string radioIP, out uint errorCat)
         {
             return new SSLMngrCompFromPatriarch().SubscribeConnection(ip, (uint)port, "", (int)mode, (int)EntitiesTypes.RadioID,
-                entity, "1", Cert("ca.cer"), Cert("client.pfx"), "presence", out radioIP, out errorCat);
+                entity, "3", Cert("ca.cer"), Cert("client.pfx"), "presence", out radioIP, out errorCat);
         }
 
         [Fact]
@@ -123,6 +125,33 @@ namespace Tests
             Assert.Equal(KeepAliveType.Ack, ack.T);
             Assert.Equal(0x1234, ack.DialogID);
             Assert.Empty(errors);
+        }
+
+        [Fact]
+        public void UdpListenerReportsItsTimeOutAndLaterSendsGetANewSocket()
+        {
+            UDPCConnector udp = new UDPCConnector();
+            List<ErrorReport> errors = new List<ErrorReport>();
+            udp.RegisterIncomingErrorHandler(report => { lock (errors) errors.Add(report); });
+            udp.SetTimeOutVal("1");
+            try
+            {
+                // StartListner waits 2 s, past the time-out, and nothing is sent to the listener.
+                udp.StartListner(0);
+                lock (errors)
+                    Assert.Equal(new[] { (uint)ErrorReport.ConnectionLayerErrors.ListnerReceiveTimeoutOccured }, errors.Select(e => e.ErrorID));
+                Assert.False(udp.IsServerRunning());
+
+                // The listener closed its socket, so this send needs a new one.
+                udp.Connect(IPAddress.Loopback, server.UdpPort);
+                udp.WriteData(new KeepAlive { T = KeepAliveType.Request, DialogID = 1 }.getData());
+                lock (errors)
+                    Assert.Single(errors);
+            }
+            finally
+            {
+                udp.ShutdownServer();
+            }
         }
 
         [Fact]

@@ -68,7 +68,8 @@ namespace SSLMangrComp
                 PresenceNotification.IPAddr = answer.IPAddr.ToString();
                 return NotificationReceived;
             }
-            if (failure != null)
+            // The UDP listener's own time-out report counts as timed out.
+            if (failure != null && failure.ErrorID != (uint)ErrorReport.ConnectionLayerErrors.ListnerReceiveTimeoutOccured)
             {
                 ErrorReport = failure;
                 return ErrorReported;

@@ -42,6 +42,7 @@ namespace SSLMangrComp.ConnectionLayer
             if (udp != null)
             {
                 udp.Close();
+                udp = null;
             }
             lsnrThread = null;
         }
@@ -53,6 +54,9 @@ namespace SSLMangrComp.ConnectionLayer
 
         public void StartListner(int portNo)
         {
+            // A socket that Connect made while no listener ran is closed before the listener
+            // binds its own.
+            ShutdownClient();
             stop = false;
             myPort = portNo;
             lsnrThread = new Thread(Listen);
@@ -102,6 +106,9 @@ namespace SSLMangrComp.ConnectionLayer
             // The socket is bound here on the listener thread. Connect reuses this same instance
             // for sending, so when a listener is running, replies come back to the bound port.
             udp = new UdpClient(myPort);
+            // Receive gives up at the configured timeout; zero leaves it waiting until
+            // ShutdownServer closes the socket.
+            udp.Client.ReceiveTimeout = (int)m_TimeOutSpan.TotalMilliseconds;
             byte[] data = new byte[] { };
             IPEndPoint ipenpt = new IPEndPoint(IPAddress.Any, 0);
             while (!stop)
@@ -110,16 +117,16 @@ namespace SSLMangrComp.ConnectionLayer
                 {
                     data = udp.Receive(ref ipenpt);
 
-                    HandlePackage(data);
-
                     DateTime EndTime = System.DateTime.Now;
                     TimeSpan TimeOut = EndTime.Subtract(StartTime);
-                    // The timeout is only checked after a datagram has arrived. A silent server
-                    // leaves Receive blocking until ShutdownServer closes the socket.
-                    if (TimeOut >= m_TimeOutSpan)
+                    // A datagram that arrives after the timeout is not handled; a zero timeout
+                    // never expires.
+                    if (m_TimeOutSpan > TimeSpan.Zero && TimeOut >= m_TimeOutSpan)
                     {
                         throw new System.TimeoutException();
                     }
+
+                    HandlePackage(data);
 
                     //Note: Currently kills on first recived... 
                     //      Concept of operation seems to use UDP Listhner as a one time initiated 
@@ -127,7 +134,7 @@ namespace SSLMangrComp.ConnectionLayer
                    
                     ShutdownServer();
                 }
-                catch (System.TimeoutException)
+                catch (Exception e) when (e is System.TimeoutException || (e is SocketException && ((SocketException)e).SocketErrorCode == SocketError.TimedOut))
                 {
                     BusyErrorReport.ErrCat = 300;
                     BusyErrorReport.ErrorID = (uint)ErrorReport.ConnectionLayerErrors.ListnerReceiveTimeoutOccured;
@@ -262,6 +269,12 @@ namespace SSLMangrComp.ConnectionLayer
 
         public void ShutdownClient()
         {
+            // A running listener shares the socket and closes it itself.
+            if (lsnrThread == null && udp != null)
+            {
+                udp.Close();
+                udp = null;
+            }
         }
 
         public void RegisterIncomingPacketHandler(PacketRecivedHandle hdl)

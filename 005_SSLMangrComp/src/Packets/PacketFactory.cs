@@ -6,7 +6,8 @@ namespace SSLMangrComp.Packets
     {
         /// <summary>
         /// lengthbytes is the offset of the message-ID byte, which comes after any length prefix (0
-        /// for UDP). The method returns null for an unknown ID or a Notify that fails to parse.
+        /// for UDP). The method returns null for an unknown ID, a Notify that fails to parse or a
+        /// keep-alive that is cut short.
         /// </summary>
         public static PacketBase GetPacket(byte[] data, UInt16 lengthbytes)
         {
@@ -27,6 +28,9 @@ namespace SSLMangrComp.Packets
                       break;
                   case 11:
                                
+                      // A keep-alive too short to hold its dialog ID gives null, like a bad Notify.
+                      if (data.Length < lengthbytes + 3)
+                          break;
                       KeepAlive ka = new KeepAlive();
                       ka.MessageID = data[lengthbytes];
                       // The dialog ID is read from the two bytes after the message ID, in the
