@@ -136,8 +136,10 @@ namespace Tests
             udp.SetTimeOutVal("1");
             try
             {
-                // StartListner waits 2 s, past the time-out, and nothing is sent to the listener.
+                // Nothing is sent to the listener, so it reports its own time-out.
                 udp.StartListner(0);
+                for (int i = 0; i < 30 && errors.Count == 0; i++)
+                    Thread.Sleep(100);
                 lock (errors)
                     Assert.Equal(new[] { (uint)ErrorReport.ConnectionLayerErrors.ListnerReceiveTimeoutOccured }, errors.Select(e => e.ErrorID));
                 Assert.False(udp.IsServerRunning());
