@@ -73,7 +73,7 @@ namespace SSLMangrComp
         /// </summary>
         public void Subscribe(int expiry, EntitiesTypes entitiesType, string entitieValues, string events, SubscriptionType type)
         {
-            ErrorReport BusyErrorReport = new ErrorReport();
+            ErrorReport errorReport = new ErrorReport();
        
             SubscriptionPacket packet = null;
             if (type == SubscriptionType.Unreliable)
@@ -103,41 +103,41 @@ namespace SSLMangrComp
             {
                 SendSubscription(packet);
             }
-            catch (ArgumentException ArgEx)
+            catch (ArgumentException)
             {
                 //IP not connectable
-                BusyErrorReport.ErrCat = (uint)ErrorReport.ErrorCategory.ConnectionError;
-                BusyErrorReport.ErrorID = (uint)ErrorReport.ConnectionLayerErrors.ArgumentErrorOccured;
+                errorReport.ErrCat = (uint)ErrorReport.ErrorCategory.ConnectionError;
+                errorReport.ErrorID = (uint)ErrorReport.ConnectionLayerErrors.ArgumentErrorOccured;
 
                 if (ErrorReceived != null)
                 {
-                    ErrorReceived(BusyErrorReport);
+                    ErrorReceived(errorReport);
                 }
                
             }
-            catch (SocketException SockEx)
+            catch (SocketException)
             {
                 //IP not connectable
-                BusyErrorReport.ErrCat = (uint)ErrorReport.ErrorCategory.ConnectionError;
-                BusyErrorReport.ErrorID = (uint)ErrorReport.ConnectionLayerErrors.SocketErrorOccured;
+                errorReport.ErrCat = (uint)ErrorReport.ErrorCategory.ConnectionError;
+                errorReport.ErrorID = (uint)ErrorReport.ConnectionLayerErrors.SocketErrorOccured;
 
                 if (ErrorReceived != null)
                 {
-                    ErrorReceived(BusyErrorReport);
+                    ErrorReceived(errorReport);
                 }
                 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // This category is the literal 100 rather than an ErrorCategory value, the same as
                 // the TLS failure path in SendSubscription.
-                BusyErrorReport.ErrCat = 100;
-                BusyErrorReport.ErrorID = (uint)ErrorReport.ConnectionLayerErrors.UnknownErrorReceived;
+                errorReport.ErrCat = 100;
+                errorReport.ErrorID = (uint)ErrorReport.ConnectionLayerErrors.UnknownErrorReceived;
 
                 //IP not connectable
                 if (ErrorReceived != null)
                 {
-                    ErrorReceived(BusyErrorReport);
+                    ErrorReceived(errorReport);
                 }
             }
         }
@@ -184,7 +184,7 @@ namespace SSLMangrComp
         /// </summary>
         private void SendSubscription(SubscriptionPacket packet)
         {
-            ErrorReport BusyErrorReport = new ErrorReport();
+            ErrorReport errorReport = new ErrorReport();
                      
             if (packet.Type == SubscriptionType.Reliable)
             {
@@ -199,12 +199,12 @@ namespace SSLMangrComp
                     // Any failure on the reliable path also stops the shared TLS listener, so the
                     // next reliable Subscribe starts it again with a new port.
                     m_TLSServerListener.ShutdownServer();
-                    BusyErrorReport.ErrCat = 100;
-                    BusyErrorReport.ErrorID = (uint)ErrorReport.ConnectionLayerErrors.UnknownErrorReceived;
+                    errorReport.ErrCat = 100;
+                    errorReport.ErrorID = (uint)ErrorReport.ConnectionLayerErrors.UnknownErrorReceived;
                     
                     if (ErrorReceived != null)
                     {
-                        ErrorReceived(BusyErrorReport);
+                        ErrorReceived(errorReport);
                     }
                 }
                 finally
@@ -221,28 +221,28 @@ namespace SSLMangrComp
                     m_UDPConnector.Connect(mConnConfig.ConCfgIP, mConnConfig.ConCfgPort);
                     m_UDPConnector.WriteData(packet.getData());
                 }
-                catch (ArgumentException ArgEx)
+                catch (ArgumentException)
                 {
                     m_UDPConnector.ShutdownServer();
-                    BusyErrorReport.ErrCat = (uint)ErrorReport.ErrorCategory.ConnectionError;
-                    BusyErrorReport.ErrorID = (uint)ErrorReport.ConnectionLayerErrors.ArgumentErrorOccured;
+                    errorReport.ErrCat = (uint)ErrorReport.ErrorCategory.ConnectionError;
+                    errorReport.ErrorID = (uint)ErrorReport.ConnectionLayerErrors.ArgumentErrorOccured;
 
                     if (ErrorReceived != null)
                     {
-                        ErrorReceived(BusyErrorReport);
+                        ErrorReceived(errorReport);
                     }
 
                 }
-                catch (SocketException SockEx)
+                catch (SocketException)
                 {
                     //IP not connectable
                     m_UDPConnector.ShutdownServer();
-                    BusyErrorReport.ErrCat = (uint)ErrorReport.ErrorCategory.ConnectionError;
-                    BusyErrorReport.ErrorID = (uint)ErrorReport.ConnectionLayerErrors.SocketErrorOccured;
+                    errorReport.ErrCat = (uint)ErrorReport.ErrorCategory.ConnectionError;
+                    errorReport.ErrorID = (uint)ErrorReport.ConnectionLayerErrors.SocketErrorOccured;
 
                     if (ErrorReceived != null)
                     {
-                        ErrorReceived(BusyErrorReport);
+                        ErrorReceived(errorReport);
                     }
 
                 }

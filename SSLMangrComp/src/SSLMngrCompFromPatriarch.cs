@@ -47,7 +47,7 @@ namespace SSLMangrComp
 
                 iRslt = sslman.mConnMangr.InitiateConnection(ref NotifyPack, ref ErrorRep);
             }
-            catch (Exception exc)
+            catch (Exception)
             {
                 // Any exception during configuration or connection is collapsed to -1. RadioIP and
                 // ErrorCat still come from the defaults created above.
@@ -77,7 +77,6 @@ namespace SSLMangrComp
                                          Boolean isClientCertificate)
         {
 
-            string sFileDir = string.Empty;
             OpenSSL.X509.X509Certificate mCert = null;
                 DateTime mSysnow =  System.DateTime.Now;
 

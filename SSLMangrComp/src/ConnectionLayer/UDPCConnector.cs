@@ -69,7 +69,7 @@ namespace SSLMangrComp.ConnectionLayer
 
         public void HandlePackage(Object o)
         {
-            ErrorReport BusyErrorReport = new ErrorReport();
+            ErrorReport errorReport = new ErrorReport();
 
             try
             {
@@ -86,21 +86,20 @@ namespace SSLMangrComp.ConnectionLayer
             }
             catch
             {
-                BusyErrorReport.ErrCat = 300;
-                BusyErrorReport.ErrorID = 303;
+                errorReport.ErrCat = (uint)ErrorReport.ErrorCategory.ConnectionError;
+                errorReport.ErrorID = 303;
 
                 if (ErrorReceived != null)
                 {
-                    ErrorReceived(BusyErrorReport);
+                    ErrorReceived(errorReport);
                 }
             }
         }
 
         private void Listen()
         {
-            ErrorReport BusyErrorReport = new ErrorReport();
+            ErrorReport errorReport = new ErrorReport();
 
-            AutoResetEvent CjekkHvisNoeRed = new AutoResetEvent(false);
             DateTime StartTime = System.DateTime.Now;
 
             // The socket is bound here on the listener thread. Connect reuses this same instance
@@ -136,23 +135,23 @@ namespace SSLMangrComp.ConnectionLayer
                 }
                 catch (Exception e) when (e is System.TimeoutException || (e is SocketException && ((SocketException)e).SocketErrorCode == SocketError.TimedOut))
                 {
-                    BusyErrorReport.ErrCat = 300;
-                    BusyErrorReport.ErrorID = (uint)ErrorReport.ConnectionLayerErrors.ListnerReceiveTimeoutOccured;
+                    errorReport.ErrCat = (uint)ErrorReport.ErrorCategory.ConnectionError;
+                    errorReport.ErrorID = (uint)ErrorReport.ConnectionLayerErrors.ListnerReceiveTimeoutOccured;
 
                     if (ErrorReceived != null)
                     {
-                        ErrorReceived(BusyErrorReport);
+                        ErrorReceived(errorReport);
                     }
 
                 }
-                catch(Exception e)
+                catch(Exception)
                 {
-                    BusyErrorReport.ErrCat = 300;
-                    BusyErrorReport.ErrorID = 303;
+                    errorReport.ErrCat = (uint)ErrorReport.ErrorCategory.ConnectionError;
+                    errorReport.ErrorID = 303;
 
                     if (ErrorReceived != null)
                     {
-                        ErrorReceived(BusyErrorReport);
+                        ErrorReceived(errorReport);
                     }
 
                 }
@@ -165,39 +164,39 @@ namespace SSLMangrComp.ConnectionLayer
             }
         }
 
-        public void Connect(IPAddress pnIPAddress, int portNumber, String CACertificateFilename, String ClientKeyFilename, String ClientKeyPassphrase, String CpiherSuite)
+        public void Connect(IPAddress pnIPAddress, int portNumber, String CACertificateFilename, String ClientKeyFilename, String ClientKeyPassphrase, String CipherSuite)
         {
-            ErrorReport BusyErrorReport = new ErrorReport();
+            ErrorReport errorReport = new ErrorReport();
 
             try
             {
                 Connect(pnIPAddress, portNumber);
             }
-            catch (ArgumentException ArgEx)
+            catch (ArgumentException)
             {
-                BusyErrorReport.ErrCat = (uint)ErrorReport.ErrorCategory.ConnectionError;
-                BusyErrorReport.ErrorID = (uint)ErrorReport.ConnectionLayerErrors.ArgumentErrorOccured;
+                errorReport.ErrCat = (uint)ErrorReport.ErrorCategory.ConnectionError;
+                errorReport.ErrorID = (uint)ErrorReport.ConnectionLayerErrors.ArgumentErrorOccured;
 
                 if (ErrorReceived != null)
                 {
-                    ErrorReceived(BusyErrorReport);
+                    ErrorReceived(errorReport);
                 }
             }
-            catch (SocketException SockEx)
+            catch (SocketException)
             {
-                BusyErrorReport.ErrCat = (uint)ErrorReport.ErrorCategory.ConnectionError;
-                BusyErrorReport.ErrorID = (uint)ErrorReport.ConnectionLayerErrors.SocketErrorOccured;
+                errorReport.ErrCat = (uint)ErrorReport.ErrorCategory.ConnectionError;
+                errorReport.ErrorID = (uint)ErrorReport.ConnectionLayerErrors.SocketErrorOccured;
 
                 if (ErrorReceived != null)
                 {
-                    ErrorReceived(BusyErrorReport);
+                    ErrorReceived(errorReport);
                 }
             }
         }
 
         public void Connect(IPAddress pnIPAddress, int portNumber)
         {
-            ErrorReport BusyErrorReport = new ErrorReport();
+            ErrorReport errorReport = new ErrorReport();
 
             try
             {
@@ -212,26 +211,26 @@ namespace SSLMangrComp.ConnectionLayer
                     udp = new UdpClient(AddressFamily.InterNetwork);
                 }
             }
-            catch (ArgumentException ArgEx)
+            catch (ArgumentException)
             {
-                BusyErrorReport.ErrCat = (uint)ErrorReport.ErrorCategory.ConnectionError;
-                BusyErrorReport.ErrorID = (uint)ErrorReport.ConnectionLayerErrors.ArgumentErrorOccured;
+                errorReport.ErrCat = (uint)ErrorReport.ErrorCategory.ConnectionError;
+                errorReport.ErrorID = (uint)ErrorReport.ConnectionLayerErrors.ArgumentErrorOccured;
 
                 //UDP not connectable
                 if (ErrorReceived != null)
                 {
-                    ErrorReceived(BusyErrorReport);
+                    ErrorReceived(errorReport);
                 }
             }
-            catch (SocketException SockEx)
+            catch (SocketException)
             {
-                BusyErrorReport.ErrCat = (uint)ErrorReport.ErrorCategory.ConnectionError;
-                BusyErrorReport.ErrorID = (uint)ErrorReport.ConnectionLayerErrors.SocketErrorOccured;
+                errorReport.ErrCat = (uint)ErrorReport.ErrorCategory.ConnectionError;
+                errorReport.ErrorID = (uint)ErrorReport.ConnectionLayerErrors.SocketErrorOccured;
 
                 //UDP not connectable
                 if (ErrorReceived != null)
                 {
-                    ErrorReceived(BusyErrorReport);
+                    ErrorReceived(errorReport);
                 }
             }
         }
@@ -246,13 +245,13 @@ namespace SSLMangrComp.ConnectionLayer
             }
             catch
             {
-                ErrorReport BusyErrorReport = new ErrorReport();
-                BusyErrorReport.ErrCat = 300;
-                BusyErrorReport.ErrorID = (uint)ErrorReport.ConnectionLayerErrors.ClientWriteErrorOccured;
+                ErrorReport errorReport = new ErrorReport();
+                errorReport.ErrCat = (uint)ErrorReport.ErrorCategory.ConnectionError;
+                errorReport.ErrorID = (uint)ErrorReport.ConnectionLayerErrors.ClientWriteErrorOccured;
 
                 if (ErrorReceived != null)
                 {
-                    ErrorReceived(BusyErrorReport);
+                    ErrorReceived(errorReport);
                 }
             }
         }
