@@ -202,14 +202,14 @@ namespace AcpExceptionLib
             string errorMsg = GetErrorMessage(errorCode, sourceAssembly);
 
             // create ACPException with message
-            AcpException acpExceptionTOReturn = new AcpException(errorMsg, innerException);
+            AcpException acpExceptionToReturn = new AcpException(errorMsg, innerException);
 
             // fill out the members from the parameters
-            acpExceptionTOReturn.m_ErrorCode = errorCode;
-            acpExceptionTOReturn.m_ErrorDetails = errorDetails;
-            acpExceptionTOReturn.Severity = severity;
-            acpExceptionTOReturn.m_ErrorNumber = errorNumber;
-            return acpExceptionTOReturn;
+            acpExceptionToReturn.m_ErrorCode = errorCode;
+            acpExceptionToReturn.m_ErrorDetails = errorDetails;
+            acpExceptionToReturn.Severity = severity;
+            acpExceptionToReturn.m_ErrorNumber = errorNumber;
+            return acpExceptionToReturn;
         }
 
         /// <summary>

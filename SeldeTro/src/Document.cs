@@ -30,7 +30,7 @@ namespace SeldeTro
     public string docFileName;
     public string docFilePath;
 
-    bool _modificationLogEnabledBackingField;
+    bool modificationLogEnabled;
 
     /// <summary>
     /// The default constructor makes this the active document and gives it a new invalid-fields
@@ -241,11 +241,11 @@ namespace SeldeTro
     private void CreateXml(XmlElement root, XmlFileType fileType)
     {
       // Ordered by DTO
-      foreach (IAcpRecordset section in orderedRecsetList.Values)
+      foreach (IAcpRecordset recset in orderedRecsetList.Values)
       {
         // Hidden-static record sets and those with nothing visible are left out of the export.
-        if (!section.HiddenStatic && section.HasVisibleObjects)
-          section.AddToXml(root, fileType);
+        if (!recset.HiddenStatic && recset.HasVisibleObjects)
+          recset.AddToXml(root, fileType);
       }
     }
 
@@ -263,12 +263,12 @@ namespace SeldeTro
         modificationLog.Clear();
       }
 
-      foreach (IAcpRecordset section in recsetFeatures.Values)
+      foreach (IAcpRecordset recset in recsetFeatures.Values)
       {
-        if (section != null)
+        if (recset != null)
         {
-          section.Clear();
-          section.ContainerDoc = null;
+          recset.Clear();
+          recset.ContainerDoc = null;
         }
       }
 
@@ -279,10 +279,10 @@ namespace SeldeTro
     public 
       void ClearHasDiffs()
     {
-      foreach (IAcpRecordset section in Features)
+      foreach (IAcpRecordset recset in Features)
       {
-        section._HasDiffs = false;
-        section.ClearHasDiffs();
+        recset._HasDiffs = false;
+        recset.ClearHasDiffs();
       }
     }
 
@@ -388,11 +388,11 @@ namespace SeldeTro
         for (int i = 0; i < recset.Count; i++)
         {
           IAcpFeatureNode recpnt = recset[i];
-          foreach (IAcpFeatureSection node in recpnt.FeatureSectionsCollection)
+          foreach (IAcpFeatureSection section in recpnt.FeatureSectionsCollection)
           {
-            if (node.HasEmbeddedRecset)
+            if (section.HasEmbeddedRecset)
             {
-              node.EmbeddedRecset.ContainerDoc = this;
+              section.EmbeddedRecset.ContainerDoc = this;
             }
           }
         }
@@ -419,8 +419,8 @@ namespace SeldeTro
 
     public     Boolean       ModificationLogEnabled
     {
-      get { return _modificationLogEnabledBackingField; }
-      set { _modificationLogEnabledBackingField = value; }
+      get { return modificationLogEnabled; }
+      set { modificationLogEnabled = value; }
     }
 
     #region helpers
@@ -446,17 +446,17 @@ namespace SeldeTro
       // performed by the recset might have side effects and, therefore, need all
       // recsets for all document features to be loaded
 
-      foreach (IAcpRecordset recpnt in orderedRecsetList.Values)
+      foreach (IAcpRecordset recset in orderedRecsetList.Values)
       {
         // Every record set is initialized before any references are repaired, because repair needs
         // them all loaded.
-        recpnt.Initialize();
+        recset.Initialize();
       }
 
-      foreach (IAcpRecordset recpnt in orderedRecsetList.Values)
+      foreach (IAcpRecordset recset in orderedRecsetList.Values)
       {
-        recpnt.RepairRecRefs();
-        recpnt.ContainerDoc = this;
+        recset.RepairRecRefs();
+        recset.ContainerDoc = this;
       }
     }
 

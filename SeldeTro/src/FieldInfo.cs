@@ -60,10 +60,7 @@ namespace SeldeTro
     {
       get
       {
-
-        string retVal = Utility.FormatFieldValue(Field);
-
-        return retVal;
+        return Utility.FormatFieldValue(Field);
       }
     }
   }

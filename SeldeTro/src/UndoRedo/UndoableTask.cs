@@ -35,7 +35,7 @@ namespace SeldeTro.UndoRedo
   public class ContainerTask : UndoableTask
   {
     public List<UndoableTask> Tasks { get; private set; }
-    bool intialized;
+    bool initialized;
 
     private ContainerTask()
     { }
@@ -58,13 +58,13 @@ namespace SeldeTro.UndoRedo
     /// </summary>
     public override void Do()
     {
-      if (intialized)
+      if (initialized)
       {
         for (int i = 0; i < Tasks.Count; i++)
           Tasks[i].Do();
       }
       else
-        intialized = true;
+        initialized = true;
       
       base.Do();
     }
