@@ -714,15 +714,6 @@ namespace CalveRia
                 newY = newY.Replace(tabChar.ToString(), "");
                 newY = newY.Replace(nobreakSpaceChar.ToString(), normalSpaceChar.ToString());
                 // End of y
-                
-                char[] ch1 = new char[0];
-                ch1 = x.ToCharArray();
-
-                char[] ch2 = new char[0];
-                ch2 = newY.ToCharArray();
-
-                ch1.Equals(ch2);
-                
 
                 idx++;
                 if (x == newY)
